@@ -1,0 +1,74 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Common.Client.Helpers;
+
+namespace Launcher
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            var launcherFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            // Relative paths resolve against the launcher's own folder, not wherever it was
+            // started from.
+            Directory.SetCurrentDirectory(launcherFolder);
+            Console.WriteLine("Try starting Remote Support in current directory");
+            string currentVersionSubFolder;
+            // A "versions\current" folder wins; the highest version file is only consulted when
+            // that folder is absent.
+            if(PathHelper.TryGetCurrentVersionSubFolder(launcherFolder, out currentVersionSubFolder))
+            {
+                LaunchClientInFolder(currentVersionSubFolder, args);
+                return;
+            }
+            Console.WriteLine("Try starting Remote Support in latest version directory");
+            string latestVersionFolder;
+            if(PathHelper.TryGetLatestVersionFolder(launcherFolder, out latestVersionFolder))
+            {
+                LaunchClientInFolder(latestVersionFolder, args);
+                return;
+            }
+            ShowError("No Remote Support version folder found");
+        }
+
+        private static void LaunchClientInFolder(string folderPath, string[] args)
+        {
+            Console.WriteLine($"Launching Remote support in {folderPath}...");
+            try
+            {
+                const string exeFileName = "RemoteSupport.exe";
+                var filePath = Path.Combine(folderPath, exeFileName);
+                // With UseShellExecute true, WorkingDirectory is where the shell looks for
+                // FileName, so the bare exe name starts the copy in folderPath.
+                var remoteSupportStartInfo = new ProcessStartInfo
+                {
+                    WorkingDirectory = folderPath,
+                    FileName = exeFileName,
+                    Arguments = string.Join(" ", args),
+                    UseShellExecute = true
+                };
+                Console.WriteLine($"Starting {filePath}");
+                // WaitForInputIdle throws InvalidOperationException when the process has no
+                // message loop or has already exited; that case shows no error.
+                Process.Start(remoteSupportStartInfo).WaitForInputIdle();
+            }
+            catch(InvalidOperationException)
+            {
+            }
+            catch(Exception exception)
+            {
+                ShowError(exception.Message);
+            }
+        }
+
+        private static void ShowError(string errorMessage)
+        {
+            var text = "An error occurred while starting Remote Support: " + errorMessage;
+            Console.WriteLine(text);
+            MessageBox.Show(text, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+    }
+}
