@@ -41,12 +41,11 @@ namespace Launcher
             {
                 const string exeFileName = "RemoteSupport.exe";
                 var filePath = Path.Combine(folderPath, exeFileName);
-                // With UseShellExecute true, WorkingDirectory is where the shell looks for
-                // FileName, so the bare exe name starts the copy in folderPath.
+                // The full path starts the copy in folderPath, which is also its working folder.
                 var remoteSupportStartInfo = new ProcessStartInfo
                 {
                     WorkingDirectory = folderPath,
-                    FileName = exeFileName,
+                    FileName = filePath,
                     Arguments = string.Join(" ", args),
                     UseShellExecute = true
                 };
