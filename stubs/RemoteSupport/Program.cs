@@ -1,0 +1,17 @@
+// Stand-in for RemoteSupport.exe, the Remote Support client, which is another program and not part
+// of this project. It only prints the folder it runs from and the arguments it received.
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace RemoteSupport
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            var folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            Console.WriteLine($"RemoteSupport running in {folder} with arguments: {string.Join(" ", args)}");
+        }
+    }
+}
