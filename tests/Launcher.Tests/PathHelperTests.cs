@@ -31,5 +31,14 @@ namespace Launcher.Tests
             Assert.Equal(@"C:\X\Remote Support\bin",
                          PathHelper.RemoveVersionSubFolder(@"C:\X\Remote Support\versions\1.2\bin"));
         }
+
+        [Fact]
+        public void IsSubPathNeedsASeparatorAfterTheFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "Remote Support");
+
+            Assert.True(PathHelper.IsSubPath(Path.Combine(folder, "versions"), folder));
+            Assert.False(PathHelper.IsSubPath(folder + " 2", folder));
+        }
     }
 }

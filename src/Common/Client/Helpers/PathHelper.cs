@@ -27,8 +27,10 @@ namespace Common.Client.Helpers
         {
             var normalizedPath = NormalizePath(path);
             var normalizedFolderPath = NormalizePath(folderPath);
-            // Plain prefix test, so a path equal to the folder also counts.
-            return normalizedPath.StartsWith(normalizedFolderPath, stringComparison);
+            // A path equal to the folder also counts; otherwise a separator must follow the folder,
+            // so a sibling such as "C:\a2" is not inside "C:\a".
+            return string.Equals(normalizedPath, normalizedFolderPath, stringComparison)
+                   || normalizedPath.StartsWith(normalizedFolderPath + Path.DirectorySeparatorChar, stringComparison);
         }
 
         internal static bool IsCurrentVersionSubFolder(string path, out string versionFolder)
