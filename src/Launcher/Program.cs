@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Common.Client.Helpers;
 
@@ -46,7 +47,7 @@ namespace Launcher
                 {
                     WorkingDirectory = folderPath,
                     FileName = filePath,
-                    Arguments = string.Join(" ", args),
+                    Arguments = string.Join(" ", Array.ConvertAll(args, QuoteArgument)),
                     UseShellExecute = true
                 };
                 Console.WriteLine($"Starting {filePath}");
@@ -61,6 +62,14 @@ namespace Launcher
             {
                 ShowError(exception.Message);
             }
+        }
+
+        // Quotes an argument so that one with spaces reaches the client whole: a quote is escaped,
+        // and backslashes are doubled where they stand before a quote or the closing quote.
+        private static string QuoteArgument(string argument)
+        {
+            var escaped = Regex.Replace(argument, @"(\\*)""", @"$1$1\""");
+            return "\"" + Regex.Replace(escaped, @"(\\+)$", "$1$1") + "\"";
         }
 
         private static void ShowError(string errorMessage)

@@ -1,5 +1,5 @@
 // Stand-in for RemoteSupport.exe, the Remote Support client, which is another program and not part
-// of this project. It only prints the folder it runs from and the arguments it received.
+// of this project. It only prints the folder it runs from and each argument it received, in brackets.
 using System;
 using System.IO;
 using System.Reflection;
@@ -11,7 +11,7 @@ namespace RemoteSupport
         static void Main(string[] args)
         {
             var folder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            Console.WriteLine($"RemoteSupport running in {folder} with arguments: {string.Join(" ", args)}");
+            Console.WriteLine($"RemoteSupport running in {folder} with arguments: {string.Join(" ", Array.ConvertAll(args, argument => $"[{argument}]"))}");
         }
     }
 }

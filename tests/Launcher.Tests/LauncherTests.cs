@@ -90,9 +90,9 @@ namespace Launcher.Tests
             var current = AddVersionFolder("current", null);
             AddVersionFolder("9.0", "9.0");
 
-            var output = RunLauncher("--user a");
+            var output = RunLauncher("--user a \"y z\"");
 
-            Assert.Contains(ClientLine(current, "--user a"), output);
+            Assert.Contains(ClientLine(current, "[--user] [a] [y z]"), output);
             Assert.DoesNotContain("versions/9.0", output.Replace('\\', '/'));
         }
 
@@ -107,7 +107,7 @@ namespace Launcher.Tests
 
             var output = RunLauncher("b");
 
-            Assert.Contains(ClientLine(latest, "b"), output);
+            Assert.Contains(ClientLine(latest, "[b]"), output);
             Assert.Single(output.Split('\n'), line => line.StartsWith("RemoteSupport running"));
         }
 
