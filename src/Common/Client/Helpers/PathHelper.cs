@@ -65,14 +65,12 @@ namespace Common.Client.Helpers
             }
             try
             {
-                Version parsedVersion;
                 // Trimmed so a trailing newline does not fail the parse. Version.TryParse needs
                 // two to four numeric parts, so "5" is rejected. Read errors fall through to
                 // false.
                 if(Version.TryParse(File.ReadAllText(versionFilePath)
-                                        .Trim(), out parsedVersion))
+                                        .Trim(), out version))
                 {
-                    version = parsedVersion;
                     return true;
                 }
             }
